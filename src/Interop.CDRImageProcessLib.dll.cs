@@ -77,6 +77,11 @@ namespace CDRImageProcessLib
         public virtual extern double ComputeExposure([In, MarshalAs(UnmanagedType.IDispatch)] object pCDRImage);
     }
 
+    [ComImport, Guid("265006A2-6EA9-468C-A6CC-14EED20F438D"), CoClass(typeof(CDRImageProcessorClass))]
+    public interface CDRImageProcessor : ICDRImageProcessor, _ICDRImageProcessorEvents_Event
+    {
+    }
+
     /// <summary>
     /// Dual interface: the runtime calls these members through the vtable in declaration order, so
     /// reordering, inserting or removing a member shifts every later slot and calls the wrong
@@ -169,6 +174,16 @@ namespace CDRImageProcessLib
         public int apply_spot_remover;
         public int reserved1;
         public int reserved2;
+    }
+
+    [ComImport, Guid("984E04F8-126F-44A7-93D5-B3C3B8E59A8F"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface _ICDRImageProcessorEvents
+    {
+    }
+
+    [ComEventInterface(typeof(_ICDRImageProcessorEvents), typeof(_ICDRImageProcessorEvents_EventProvider)), ComVisible(false)]
+    public interface _ICDRImageProcessorEvents_Event
+    {
     }
 
     [TypeLibType(TypeLibTypeFlags.FHidden), ClassInterface(ClassInterfaceType.None)]
