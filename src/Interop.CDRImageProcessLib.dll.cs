@@ -5,7 +5,6 @@ namespace CDRImageProcessLib
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using System.Runtime.InteropServices.ComTypes;
-    using System.Security.Permissions;
 
     /// <summary>
     /// The source-interface list is a null-separated string ending in a double null, which is why
@@ -221,14 +220,10 @@ namespace CDRImageProcessLib
         private void Init()
         {
             IConnectionPoint point;
-            // Guid(byte[]) reads the first three groups little-endian, so these bytes do not
-            // appear in the same order as the GUID's string form.
-            Guid gUID = new Guid(new byte[] { 
-                0xf8, 4, 0x4e, 0x98, 0x6f, 0x12, 0xa7, 0x44, 0x93, 0xd5, 0xb3, 0xc3, 0xb8, 0xe5, 0x9a, 0x8f
-             });
+            Guid eventsIid = typeof(_ICDRImageProcessorEvents).GUID;
             // A COMException is thrown if the container exposes no connection point for this
             // interface.
-            this.m_ConnectionPointContainer.FindConnectionPoint(ref gUID, out point);
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref eventsIid, out point);
             this.m_ConnectionPoint = point;
             // Created only after the lookup succeeds, so a failed lookup leaves both the point and
             // the list unset.
