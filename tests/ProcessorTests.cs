@@ -6,7 +6,7 @@ namespace Tests
     using Xunit;
 
     /// <summary>
-    /// Each job through new CDRImageProcessor(), as a user calls it, on the stand-in server.
+    /// Each group of calls through new CDRImageProcessor(), as a user calls it, on the stand-in server.
     /// </summary>
     public class ProcessorTests
     {
